@@ -1,0 +1,13 @@
+namespace DPFP
+{
+    public class FeatureSet
+    {
+        private byte[] _Bytes;
+
+        public byte[] Bytes
+        {
+            get { return _Bytes; }
+            set { _Bytes = value; }
+        }
+    }
+}
