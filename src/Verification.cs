@@ -7,7 +7,7 @@ namespace DPFP.Verification
 	public class Verification
 	{
 		public const int ProbabilityNotSet = -1;
-	    private const int probablity_one = int.MaxValue;
+	    private const int probability_one = int.MaxValue;
 
         class McContext : SafeHandle
         {
@@ -159,7 +159,7 @@ namespace DPFP.Verification
 		{
 			// The FAR is held as an int fraction of int.MaxValue, so a probability of 0.5 becomes
 			// about 1073741823. A negative product clamps to 0.
-			int iFar = (int)(Far * probablity_one);
+			int iFar = (int)(Far * probability_one);
 			if( iFar < 0 ) iFar = 0;
 			return iFar;
 		}
@@ -168,8 +168,8 @@ namespace DPFP.Verification
             // ProbabilityNotSet (-1) selects the engine's default FAR. Any other value is scaled
             // directly.
             if(Far == ProbabilityNotSet)
-                return DefaultFAR / (double)probablity_one;
-            return (Far / (double)probablity_one);
+                return DefaultFAR / (double)probability_one;
+            return (Far / (double)probability_one);
 		}
 
         /// <summary>
