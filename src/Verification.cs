@@ -135,7 +135,7 @@ namespace DPFP.Verification
 				double d;
 				// The engine reports the achieved FAR in d as a probability. Result converts it to
 				// the int scale.
-				bool verified = MC_verifyFeaturesEx( McContext, (Template.Bytes ).Length, ( Template.Bytes ), ( FeatureSet.Bytes ).Length, ( FeatureSet.Bytes ), 0, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, out d );
+				bool verified = MC_verifyFeaturesEx( McContext, Template.Bytes.Length, Template.Bytes, FeatureSet.Bytes.Length, FeatureSet.Bytes, 0, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, out d );
 				return new Result(verified,d);
 			}
 		}
