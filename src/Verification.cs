@@ -57,10 +57,10 @@ namespace DPFP.Verification
             public Result()
             { }
 
-			internal Result(bool v, Double fap )
+			internal Result(bool verified, Double achievedFar )
 			{
-				_Verified = v;
-				_FARAchieved = GetIntFARfromDouble(fap );
+				_Verified = verified;
+				_FARAchieved = GetIntFARfromDouble(achievedFar );
 			}
 
 
@@ -132,11 +132,11 @@ namespace DPFP.Verification
 				// The engine's security level is 100 times the probability. Because of this, the
 				// FAR is scaled up by 100 here and divided by 100 when the default is read.
 				MC_setSecurityLevel(McContext, GetDoubleFarfromInt(FARRequested)*100);
-				double d;
-				// The engine reports the achieved FAR in d as a probability. Result converts it to
+				double achievedFar;
+				// The engine reports achievedFar as a probability. Result converts it to
 				// the int scale.
-				bool verified = MC_verifyFeaturesEx( McContext, Template.Bytes.Length, Template.Bytes, FeatureSet.Bytes.Length, FeatureSet.Bytes, 0, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, out d );
-				return new Result(verified,d);
+				bool verified = MC_verifyFeaturesEx( McContext, Template.Bytes.Length, Template.Bytes, FeatureSet.Bytes.Length, FeatureSet.Bytes, 0, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, out achievedFar );
+				return new Result(verified,achievedFar);
 			}
 		}
 
